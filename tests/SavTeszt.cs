@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+// a valódi Sav, ahogy a Main létrehozza, a teszt saját beállításfájljával és mappáival
+public class SavTeszt : IDisposable
+{
+    static string Fajl => Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "LorlaRel-beallitas.txt");
+    readonly string projekt = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sav-teszt-" + Guid.NewGuid())).FullName;
+    Sav sav;
+
+    public void Dispose()
+    {
+        sav?.Close();
+        Directory.Delete(projekt, true);
+    }
+
+    // fájl a projektmappában (a köztes mappákkal együtt)
+    string Ujfajl(string ut)
+    {
+        ut = Path.Combine(projekt, ut);
+        Directory.CreateDirectory(Path.GetDirectoryName(ut));
+        File.WriteAllText(ut, "");
+        return ut;
+    }
+
+    // elindítja a sávot a megadott beállításokkal (null: nincs beállításfájl)
+    Sav Indul(params string[] sorok)
+    {
+        if (sorok == null) File.Delete(Fajl); else File.WriteAllLines(Fajl, sorok);
+        sav = new Sav();
+        sav.Show();
+        Pumpal();
+        return sav;
+    }
+
+    static void Pumpal()
+    {
+        for (int i = 0; i < 15; i++) { Application.DoEvents(); Thread.Sleep(10); }
+    }
+
+    static string[] Beallitas() => File.ReadAllLines(Fajl);
+    static string[] Appok() => Beallitas().Where(s => s.StartsWith("app=")).ToArray();
+
+    FlowLayoutPanel Lista => sav.Controls.OfType<FlowLayoutPanel>().Single();
+    ToolStripItem Menu(string szoveg) => Lista.Controls[0].ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text.Contains(szoveg));
+
+    [Fact]
+    public void Indulaskor_jobb_szelen_a_ful_latszik()
+    {
+        Indul(null);
+        var sc = Screen.PrimaryScreen.Bounds;
+        Assert.Equal(new System.Drawing.Rectangle(sc.Right - 24, sc.Top, 24, sc.Height), sav.Bounds);
+        Assert.False(Lista.Visible);
+        Assert.Contains("elrejt=1", Beallitas());
+    }
+
+    [Fact]
+    public void Beallitasokat_beolvassa_es_valtozaskor_ujrairja()
+    {
+        Indul("oldal=3", "elrejt=1", "projektmappa=1", "oszlop=3", "projekt=" + projekt, "fulpoz=0.25", "app=" + projekt + "|Minden");
+        var sc = Screen.PrimaryScreen.WorkingArea;
+        Assert.Equal(sc.Bottom - 24, sav.Top);
+        ((ToolStripMenuItem)Menu("Hely")).DropDownItems[1].PerformClick();
+        Assert.Equal(new[] { "# Zenvotia Sáv beállítás – oldal: 0=bal 1=fent 2=jobb 3=lent", "oldal=1", "elrejt=1", "projektmappa=1",
+            "oszlop=3", "projekt=" + projekt, "fulpoz=0.25", "app=" + projekt + "|Minden" }, Beallitas());
+    }
+
+    [Fact]
+    public void Induláskor_rendbe_teszi_a_mentett_listat()
+    {
+        string fo = Ujfajl("Film/Film.exe"), seged = Ujfajl("Film/bin/ffmpeg.exe");
+        Indul("projektmappa=0", "projekt=" + projekt, "app=" + Application.ExecutablePath + "|Sav", "app=" + seged + "|Vágó");
+        Assert.Equal(new[] { "app=" + projekt + "|" + Path.GetFileName(projekt) + " – összes projektünk", "app=" + fo + "|Vágó" }, Appok());
+    }
+
+    [Fact]
+    public void Induláskor_megtalalja_a_projektmappa_appjait()
+    {
+        string uj = Ujfajl("Uj/Uj.exe");
+        Ujfajl("Uj/setup.exe");
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + projekt + "|Minden");
+        Assert.Equal(new[] { "app=" + projekt + "|Minden", "app=" + uj + "|Uj" }, Appok());
+    }
+}
