@@ -148,7 +148,7 @@ class Sav : Form
         nyitva = !elrejt;
         // Discovery runs at startup only when every saved path exists. One missing entry, for
         // example on an unmounted drive, skips the scan entirely.
-        if (appok.Count(a => !Directory.Exists(a.Ut)) == 0) Felderit(false);
+        if (appok.Count(a => !File.Exists(a.Ut) && !Directory.Exists(a.Ut)) == 0) Felderit(false);
         Ikonok();
 
         figyelo.Tick += Figyel; figyelo.Start();

@@ -85,4 +85,15 @@ public class SavTeszt : IDisposable
         Indul("projektmappa=1", "projekt=" + projekt, "app=" + projekt + "|Minden");
         Assert.Equal(new[] { "app=" + projekt + "|Minden", "app=" + uj + "|Uj" }, Appok());
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Induló_keresés_csak_ha_minden_mentett_ut_megvan(bool megvan)
+    {
+        string uj = Ujfajl("Uj/Uj.exe"), skript = Path.Combine(projekt, "skript.sh");
+        if (megvan) File.WriteAllText(skript, "");
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + skript + "|skript");
+        Assert.Equal(megvan, Appok().Contains("app=" + uj + "|Uj"));
+    }
 }
