@@ -117,7 +117,6 @@ class Sav : Form
         logo.Cursor = Cursors.SizeAll;
         tipp.SetToolTip(logo, "ZENVOTIA SÁV 1.1.0\nHúzd egérrel a képernyő bármelyik szélére.\nJobb gomb: beállítások");
         logo.MouseDown += HuzasKezd; logo.MouseMove += HuzasMozog; logo.MouseUp += HuzasVege;
-        logo.ContextMenuStrip = FoMenu();
 
         lista.BackColor = KEK;
         lista.Margin = Padding.Empty; lista.Padding = new Padding(0);
@@ -143,6 +142,7 @@ class Sav : Form
         lista.DragDrop += FajlRaHuzva;
 
         Betolt();
+        logo.ContextMenuStrip = FoMenu();
         Javit();
         // Without auto-hide the bar is always treated as open.
         nyitva = !elrejt;

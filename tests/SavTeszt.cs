@@ -96,4 +96,16 @@ public class SavTeszt : IDisposable
         Indul("projektmappa=1", "projekt=" + projekt, "app=" + skript + "|skript");
         Assert.Equal(megvan, Appok().Contains("app=" + uj + "|Uj"));
     }
+
+    [Fact]
+    public void Elrejtes_kikapcsolva_a_menu_nem_pipalja_es_egy_kattintas_bekapcsolja()
+    {
+        Indul("elrejt=0", "projektmappa=1", "projekt=" + projekt);
+        var rejt = (ToolStripMenuItem)Menu("elrejtés");
+        Assert.False(rejt.Checked);
+        rejt.PerformClick();
+        Pumpal();
+        Assert.Equal(24, sav.Width);
+        Assert.Contains("elrejt=1", Beallitas());
+    }
 }
