@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -46,14 +48,23 @@ public class SavTeszt : IDisposable
     static string[] Appok() => Beallitas().Where(s => s.StartsWith("app=")).ToArray();
 
     FlowLayoutPanel Lista => sav.Controls.OfType<FlowLayoutPanel>().Single();
-    ToolStripItem Menu(string szoveg) => Lista.Controls[0].ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text.Contains(szoveg));
+    // a logó (0.) vagy egy app-gomb helyi menüjének eleme
+    ToolStripItem Menu(string szoveg, int gomb = 0) => Lista.Controls[gomb].ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text.Contains(szoveg));
+
+    // a helyettesítők (stubs/) naplója: megvárja, amíg beleírnak
+    static string Naplo(string fajl)
+    {
+        for (int i = 0; i < 100 && !File.Exists(fajl); i++) Thread.Sleep(30);
+        Thread.Sleep(30);
+        return File.ReadAllText(fajl).Trim();
+    }
 
     [Fact]
     public void Indulaskor_jobb_szelen_a_ful_latszik()
     {
         Indul(null);
         var sc = Screen.PrimaryScreen.Bounds;
-        Assert.Equal(new System.Drawing.Rectangle(sc.Right - 24, sc.Top, 24, sc.Height), sav.Bounds);
+        Assert.Equal(new Rectangle(sc.Right - 24, sc.Top, 24, sc.Height), sav.Bounds);
         Assert.False(Lista.Visible);
         Assert.Contains("elrejt=1", Beallitas());
     }
@@ -107,5 +118,27 @@ public class SavTeszt : IDisposable
         Pumpal();
         Assert.Equal(24, sav.Width);
         Assert.Contains("elrejt=1", Beallitas());
+    }
+
+    [Fact]
+    public void Mappa_megnyitasa_az_Intezonek_adja_az_app_utjat()
+    {
+        string app = Ujfajl("Film/Film.exe"), naplo = Path.Combine(projekt, "naplo");
+        Environment.SetEnvironmentVariable("SAV_NAPLO", naplo);
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + app + "|Film");
+        Menu("Mappa megnyitása", 1).PerformClick();
+        Assert.Equal("explorer.exe /select," + app, Naplo(naplo));
+    }
+
+    [Fact]
+    public void Kikotve_helyet_foglal_a_szelen_es_kilepeskor_elengedi()
+    {
+        Indul("oldal=0", "elrejt=0", "projektmappa=1", "oszlop=2", "projekt=" + projekt);
+        var sc = Screen.PrimaryScreen.Bounds;
+        Assert.Equal(new Rectangle(sc.Left, sc.Top, 123, sc.Height), sav.Bounds);
+        ((ToolStripMenuItem)Menu("Hely")).DropDownItems[2].PerformClick();
+        Assert.Equal(new Rectangle(sc.Right - 123, sc.Top, 123, sc.Height), sav.Bounds);
+        Menu("Kilépés").PerformClick();
+        Assert.False((bool)typeof(Sav).GetField("regisztralva", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sav));
     }
 }
