@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -51,7 +52,16 @@ public class SavTeszt : IDisposable
     // a logó (0.) vagy egy app-gomb helyi menüjének eleme
     ToolStripItem Menu(string szoveg, int gomb = 0) => Lista.Controls[gomb].ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text.Contains(szoveg));
 
-    // a helyettesítők (stubs/) naplója: megvárja, amíg beleírnak
+    // egérgomb le és fel a vezérlőn, mint egy kattintás
+    static void Kattint(Control c, MouseButtons gomb = MouseButtons.Left)
+    {
+        var e = new MouseEventArgs(gomb, 1, 0, 0, 0);
+        foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+            typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        Pumpal();
+    }
+
+    // egy elindított program (helyettesítő vagy app) kimenete: megvárja, amíg beleír
     static string Naplo(string fajl)
     {
         for (int i = 0; i < 100 && !File.Exists(fajl); i++) Thread.Sleep(30);
@@ -140,5 +150,19 @@ public class SavTeszt : IDisposable
         Assert.Equal(new Rectangle(sc.Right - 123, sc.Top, 123, sc.Height), sav.Bounds);
         Menu("Kilépés").PerformClick();
         Assert.False((bool)typeof(Sav).GetField("regisztralva", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sav));
+    }
+
+    [Fact]
+    public void Gombra_kattintva_elindul_az_app_es_a_rejtett_sav_bezarul()
+    {
+        string app = Path.Combine(projekt, "app.sh"), jel = Path.Combine(projekt, "jel");
+        File.WriteAllText(app, "#!/bin/sh\necho futott > '" + jel + "'\n");
+        Process.Start("chmod", "+x " + app).WaitForExit();
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + app + "|App");
+        Kattint(sav);
+        Assert.True(Lista.Visible);
+        ((Button)Lista.Controls[1]).PerformClick();
+        Assert.Equal("futott", Naplo(jel));
+        Assert.Equal(24, sav.Width);
     }
 }
