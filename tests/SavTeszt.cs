@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -40,9 +41,9 @@ public class SavTeszt : IDisposable
         return sav;
     }
 
-    static void Pumpal()
+    static void Pumpal(int ms = 150)
     {
-        for (int i = 0; i < 15; i++) { Application.DoEvents(); Thread.Sleep(10); }
+        for (int i = 0; i < ms / 10; i++) { Application.DoEvents(); Thread.Sleep(10); }
     }
 
     static string[] Beallitas() => File.ReadAllLines(Fajl);
@@ -52,14 +53,36 @@ public class SavTeszt : IDisposable
     // a logó (0.) vagy egy app-gomb helyi menüjének eleme
     ToolStripItem Menu(string szoveg, int gomb = 0) => Lista.Controls[gomb].ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text.Contains(szoveg));
 
-    // egérgomb le és fel a vezérlőn, mint egy kattintás
-    static void Kattint(Control c, MouseButtons gomb = MouseButtons.Left)
+    // bal egérgomb a vezérlőn: le, mozgás, fel, a kurzor ott, ahol most van; Kattint: le és fel
+    static void Eger(Control c, params string[] lepesek)
     {
-        var e = new MouseEventArgs(gomb, 1, 0, 0, 0);
-        foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
-            typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        foreach (string l in lepesek)
+            typeof(Control).GetMethod("OnMouse" + l, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
         Pumpal();
     }
+    static void Kattint(Control c) => Eger(c, "Down", "Up");
+
+    // a Sav egy belső mezője
+    object Mezo(string nev) => typeof(Sav).GetField(nev, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sav);
+
+    // a következő modális ablakokat (üzenet, fájl- vagy mappaválasztó) sorra megválaszolja
+    static void Valaszol(params Action<Form>[] valaszok)
+    {
+        var sor = new Queue<Action<Form>>(valaszok);
+        var kesz = new HashSet<Form>();
+        var ora = new System.Windows.Forms.Timer { Interval = 50 };
+        ora.Tick += (s, e) =>
+        {
+            var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && !kesz.Contains(x));
+            if (f == null) return;
+            kesz.Add(f);
+            if (sor.Count == 1) ora.Dispose();
+            sor.Dequeue()(f);
+        };
+        ora.Start();
+    }
+    // egy üzenetablak szövegét a listába teszi, és bezárja
+    static Action<Form> Uzenet(List<string> uzenetek) => f => { uzenetek.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)); f.Close(); };
 
     // egy elindított program (helyettesítő vagy app) kimenete: megvárja, amíg beleír
     static string Naplo(string fajl)
@@ -91,7 +114,7 @@ public class SavTeszt : IDisposable
     }
 
     [Fact]
-    public void Induláskor_rendbe_teszi_a_mentett_listat()
+    public void Indulaskor_rendbe_teszi_a_mentett_listat()
     {
         string fo = Ujfajl("Film/Film.exe"), seged = Ujfajl("Film/bin/ffmpeg.exe");
         Indul("projektmappa=0", "projekt=" + projekt, "app=" + Application.ExecutablePath + "|Sav", "app=" + seged + "|Vágó");
@@ -99,10 +122,9 @@ public class SavTeszt : IDisposable
     }
 
     [Fact]
-    public void Induláskor_megtalalja_a_projektmappa_appjait()
+    public void Indulaskor_megtalalja_a_projektmappa_appjait()
     {
         string uj = Ujfajl("Uj/Uj.exe");
-        Ujfajl("Uj/setup.exe");
         Indul("projektmappa=1", "projekt=" + projekt, "app=" + projekt + "|Minden");
         Assert.Equal(new[] { "app=" + projekt + "|Minden", "app=" + uj + "|Uj" }, Appok());
     }
@@ -110,7 +132,7 @@ public class SavTeszt : IDisposable
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void Induló_keresés_csak_ha_minden_mentett_ut_megvan(bool megvan)
+    public void Indulo_kereses_csak_ha_minden_mentett_ut_megvan(bool megvan)
     {
         string uj = Ujfajl("Uj/Uj.exe"), skript = Path.Combine(projekt, "skript.sh");
         if (megvan) File.WriteAllText(skript, "");
@@ -141,15 +163,13 @@ public class SavTeszt : IDisposable
     }
 
     [Fact]
-    public void Kikotve_helyet_foglal_a_szelen_es_kilepeskor_elengedi()
+    public void Kikotve_helyet_foglal_a_szelen_es_a_menuvel_athelyezheto()
     {
         Indul("oldal=0", "elrejt=0", "projektmappa=1", "oszlop=2", "projekt=" + projekt);
         var sc = Screen.PrimaryScreen.Bounds;
         Assert.Equal(new Rectangle(sc.Left, sc.Top, 123, sc.Height), sav.Bounds);
         ((ToolStripMenuItem)Menu("Hely")).DropDownItems[2].PerformClick();
         Assert.Equal(new Rectangle(sc.Right - 123, sc.Top, 123, sc.Height), sav.Bounds);
-        Menu("Kilépés").PerformClick();
-        Assert.False((bool)typeof(Sav).GetField("regisztralva", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sav));
     }
 
     [Fact]
@@ -163,6 +183,219 @@ public class SavTeszt : IDisposable
         Assert.True(Lista.Visible);
         ((Button)Lista.Controls[1]).PerformClick();
         Assert.Equal("futott", Naplo(jel));
+        Assert.Equal(24, sav.Width);
+    }
+
+    [Fact]
+    public void App_hozzaadasa_a_fajlvalasztobol()
+    {
+        string app = Ujfajl("Rajz.exe");
+        Indul("projektmappa=1", "projekt=" + projekt);
+        Valaszol(f => { f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = app; ((Button)f.AcceptButton).PerformClick(); });
+        Menu("App hozzáadása").PerformClick();
+        Assert.Equal(new[] { "app=" + app + "|Rajz" }, Appok());
+        Assert.Equal(2, Lista.Controls.Count);
+    }
+
+    [Fact]
+    public void Rahuzott_fajlok_a_savra_kerulnek_egyszer()
+    {
+        string app = Ujfajl("Rajz.exe"), masik = Ujfajl("Zene.exe");
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + app + "|Rajz");
+        var adat = new DataObject(DataFormats.FileDrop, new[] { app.ToUpperInvariant(), masik });
+        typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sav, new object[] { new DragEventArgs(adat, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+        Assert.Equal(new[] { "app=" + app + "|Rajz", "app=" + masik + "|Zene" }, Appok());
+        Assert.Equal(3, Lista.Controls.Count);
+    }
+
+    [Fact]
+    public void Projektmappa_valasztasa_utan_rendbe_tesz_es_keres()
+    {
+        string masik = Path.Combine(projekt, "Masik"), jatek = Ujfajl("Masik/Jatek/bin/Jatek.exe");
+        Indul("projektmappa=1", "projekt=" + projekt);
+        Valaszol(f =>
+        {
+            // a mappafában a gép gyökerétől lefelé, ahogy a felhasználó kattintana
+            var fa = f.Controls.OfType<TreeView>().Single();
+            var gep = fa.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "My Computer");
+            gep.Expand();
+            string[] reszek = masik.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var cs = gep.Nodes.Cast<TreeNode>().First(n => { n.Expand(); return n.Nodes.Cast<TreeNode>().Any(m => m.Text == reszek[0]); });
+            foreach (string r in reszek) { cs.Expand(); cs = cs.Nodes.Cast<TreeNode>().Single(m => m.Text == r); }
+            fa.SelectedNode = cs;
+            ((Button)f.AcceptButton).PerformClick();
+        }, f => f.Close());
+        Menu("Projektmappa kiválasztása").PerformClick();
+        Assert.Contains("projekt=" + masik, Beallitas());
+        Assert.Equal(new[] { "app=" + masik + "|Masik – összes projektünk", "app=" + jatek + "|Jatek" }, Appok());
+    }
+
+    [Fact]
+    public void Elorebb_es_hatrebb_athelyezi_az_appot()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt, "app=/a|A", "app=/b|B", "app=/c|C");
+        Menu("Előrébb", 2).PerformClick();
+        Assert.Equal(new[] { "app=/b|B", "app=/a|A", "app=/c|C" }, Appok());
+        Menu("Hátrébb", 2).PerformClick();
+        Assert.Equal(new[] { "app=/b|B", "app=/c|C", "app=/a|A" }, Appok());
+    }
+
+    [Fact]
+    public void Eltavolitas_a_savrol()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt, "app=/a|A", "app=/b|B");
+        Menu("Eltávolítás", 1).PerformClick();
+        Assert.Equal(new[] { "app=/b|B" }, Appok());
+        Assert.Equal("B", Lista.Controls[1].Text);
+    }
+
+    [Fact]
+    public void Gombok_ikonnal_vagy_betuvel_es_hianyzo_ut_figyelmeztetessel()
+    {
+        string app = Ujfajl("Rajz.exe");
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + app + "|Rajz", "app=" + projekt + "|mappa", "app=/nincs/Ures.exe|Üres");
+        var gombok = Lista.Controls.Cast<KerekGomb>().Skip(1).ToArray();
+        Assert.NotNull(gombok[0].Kep);
+        Assert.Equal(new[] { "", "M", "Ü" }, gombok.Select(g => g.Text));
+        var tipp = (ToolTip)Mezo("tipp");
+        Assert.Equal("mappa", tipp.GetToolTip(gombok[1]));
+        Assert.Equal("Üres\n⚠ nem található: /nincs/Ures.exe", tipp.GetToolTip(gombok[2]));
+    }
+
+    [Fact]
+    public void Hely_menuvel_a_ful_a_kepernyo_aljara_kerul()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt);
+        ((ToolStripMenuItem)Menu("Hely")).DropDownItems[3].PerformClick();
+        var wa = Screen.PrimaryScreen.WorkingArea;
+        Assert.Equal(new Rectangle(wa.Left, wa.Bottom - 24, wa.Width, 24), sav.Bounds);
+    }
+
+    [Fact]
+    public void A_logot_a_bal_szelre_huzva_oda_kerul_a_sav()
+    {
+        Indul("elrejt=0", "projektmappa=1", "projekt=" + projekt);
+        var sc = Screen.PrimaryScreen.Bounds;
+        Cursor.Position = new Point(sc.Width / 2, sc.Height / 2);
+        Eger(Lista.Controls[0], "Down");
+        Cursor.Position = new Point(20, sc.Height / 2);
+        Eger(Lista.Controls[0], "Move");
+        var szellem = Application.OpenForms.Cast<Form>().Single(f => f.Opacity < 1);
+        Assert.Equal(new Rectangle(0, 0, 65, sc.Height), szellem.Bounds);
+        Eger(Lista.Controls[0], "Up");
+        Assert.Equal(new Rectangle(0, 0, 65, sc.Height), sav.Bounds);
+        Assert.Contains("oldal=0", Beallitas());
+    }
+
+    [Fact]
+    public void A_szelet_huzva_harom_oszlopos_lesz_a_sav()
+    {
+        Indul("elrejt=0", "projektmappa=1", "projekt=" + projekt);
+        var szel = sav.Controls.OfType<Panel>().Single(p => !(p is FlowLayoutPanel));
+        Eger(szel, "Down");
+        Cursor.Position = new Point(sav.Right - 180, 300);
+        Eger(szel, "Move", "Up");
+        Assert.Equal(3 * 58 + 7, sav.Width);
+        Assert.Contains("oszlop=3", Beallitas());
+    }
+
+    [Fact]
+    public void Induljon_a_Windowsszal_beirja_es_torli_a_Run_erteket()
+    {
+        const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+        Microsoft.Win32.Registry.CurrentUser.CreateSubKey(run).DeleteValue("LorlaRel", false);
+        Indul("projektmappa=1", "projekt=" + projekt);
+        var indul = (ToolStripMenuItem)Menu("Induljon");
+        indul.PerformClick();
+        Assert.Equal("\"" + Application.ExecutablePath + "\"", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(run).GetValue("LorlaRel"));
+        indul.PerformClick();
+        Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(run).GetValue("LorlaRel"));
+    }
+
+    [Fact]
+    public void Talcaikonra_kattintva_kinyilik_a_sav()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt);
+        typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Mezo("talca"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+        Pumpal();
+        Assert.True(Lista.Visible);
+        Assert.Equal(65, sav.Width);
+    }
+
+    [Fact]
+    public void Kilepes_leallitja_az_orat_elengedi_a_savot_es_leveszi_az_ikont()
+    {
+        Indul("elrejt=0", "projektmappa=1", "projekt=" + projekt);
+        Assert.True((bool)Mezo("regisztralva"));
+        Menu("Kilépés").PerformClick();
+        Assert.True(sav.IsDisposed);
+        Assert.False((bool)Mezo("regisztralva"));
+        Assert.False(((System.Windows.Forms.Timer)Mezo("figyelo")).Enabled);
+        Assert.False(((NotifyIcon)Mezo("talca")).Visible);
+    }
+
+    [Fact]
+    public void Kereses_a_menubol_megmondja_hany_uj_app_jott()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt);
+        string uj = Ujfajl("Uj/Uj.exe");
+        var uzenetek = new List<string>();
+        Valaszol(Uzenet(uzenetek), Uzenet(uzenetek));
+        Menu("Appok keresése").PerformClick();
+        Menu("Appok keresése").PerformClick();
+        Assert.Equal(new[] { "1 új app került a sávra.", "Nem találtam új appot a " + projekt + " mappában." }, uzenetek);
+        Assert.Equal(new[] { "app=" + uj + "|Uj" }, Appok());
+    }
+
+    [Fact]
+    public void Fo_app_a_nev_egyezese_majd_a_rovidebb_ut_szerint_segedek_telepitok_tesztek_nelkul()
+    {
+        Ujfajl("Zenvotia Üzenet/Zenvotia.exe");
+        Ujfajl("Kep/a.exe");
+        Ujfajl("Film/bin/Film.exe");
+        foreach (string kimarad in new[] { "ffmpeg", "setup", "unins000", "Eszkozok-teszt", "Eszkozok_regi", "Eszkozok-uj", "install", "updater" })
+            Ujfajl("Eszkozok/" + kimarad + ".exe");
+        string[] vart = { Ujfajl("Zenvotia Üzenet/bin/Zenvotia_Uzenet.exe"), Ujfajl("Kep/ZenvotiaRajz.exe"), Ujfajl("Film/Film.exe") };
+        Indul("projektmappa=1", "projekt=" + projekt);
+        Assert.Equal(vart.OrderBy(u => u), Appok().Select(a => a.Substring(4, a.IndexOf('|') - 4)).OrderBy(u => u));
+    }
+
+    [Fact]
+    public void Hibas_sorok_alapertek_hatar_es_kihagyott_ures_ut()
+    {
+        Indul("oldal=7", "oszlop=9", "elrejt=0", "projektmappa=1", "projekt=" + projekt, "app=|Ures", "app=" + projekt);
+        var sc = Screen.PrimaryScreen.Bounds;
+        Assert.Equal(new Rectangle(sc.Right - 239, sc.Top, 239, sc.Height), sav.Bounds);
+        Assert.Equal(new[] { "", "S" }, Lista.Controls.Cast<Control>().Select(c => c.Text));
+    }
+
+    [Fact]
+    public void Ami_nem_indithato_arrol_uzenet_jon()
+    {
+        string doc = Ujfajl("jegyzet.txt");
+        Indul("projektmappa=1", "projekt=" + projekt, "app=" + doc + "|Jegyzet");
+        var uzenetek = new List<string>();
+        Valaszol(Uzenet(uzenetek));
+        Menu("Indítás", 1).PerformClick();
+        Assert.StartsWith("Nem sikerült elindítani:\n" + doc + "\n\n", uzenetek.Single());
+    }
+
+    [Fact]
+    public void A_ful_huzva_a_szel_menten_mozog_kattintva_kinyit_es_az_eger_tavozasa_utan_bezar()
+    {
+        Indul("projektmappa=1", "projekt=" + projekt);
+        var sc = Screen.PrimaryScreen.Bounds;
+        Cursor.Position = new Point(sc.Right - 10, sc.Height / 2);
+        Eger(sav, "Down");
+        Cursor.Position = new Point(sc.Right - 10, 0);
+        Eger(sav, "Move", "Up");
+        Assert.Contains("fulpoz=0", Beallitas());
+        Kattint(sav);
+        Assert.Equal(65, sav.Width);
+        Cursor.Position = new Point(100, 100);
+        Pumpal(400);
+        Assert.Equal(65, sav.Width);
+        Pumpal(1000);
         Assert.Equal(24, sav.Width);
     }
 }
