@@ -3,7 +3,6 @@
    Nincs tálca és más sáv, ami helyet foglalna: a kért téglalapot adja vissza; ikonja nincs. */
 #include <stdint.h>
 #include <string.h>
-#include <stdlib.h>
 
 typedef struct { int left, top, right, bottom; } RECT;
 typedef struct { int cbSize; void *hWnd; unsigned uCallbackMessage, uEdge; RECT rc; intptr_t lParam; } APPBARDATA;
