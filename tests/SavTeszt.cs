@@ -56,8 +56,14 @@ public class SavTeszt : IDisposable
     // bal egérgomb a vezérlőn: le, mozgás, fel, a kurzor ott, ahol most van; Kattint: le és fel
     static void Eger(Control c, params string[] lepesek)
     {
-        foreach (string l in lepesek)
-            typeof(Control).GetMethod("OnMouse" + l, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+        foreach (string l in lepesek) Esemeny(c, "OnMouse" + l, BalGomb);
+    }
+    static readonly MouseEventArgs BalGomb = new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0);
+
+    // egy vezérlő vagy a tálca-ikon védett eseménykiváltója (OnMouseDown, OnDragDrop…), ahogy a felhasználó váltaná ki
+    static void Esemeny<T>(T cel, string nev, EventArgs e)
+    {
+        typeof(T).GetMethod(nev, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cel, new object[] { e });
         Pumpal();
     }
     static void Kattint(Control c) => Eger(c, "Down", "Up");
@@ -203,7 +209,7 @@ public class SavTeszt : IDisposable
         string app = Ujfajl("Rajz.exe"), masik = Ujfajl("Zene.exe");
         Indul("projektmappa=1", "projekt=" + projekt, "app=" + app + "|Rajz");
         var adat = new DataObject(DataFormats.FileDrop, new[] { app.ToUpperInvariant(), masik });
-        typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sav, new object[] { new DragEventArgs(adat, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+        Esemeny<Control>(sav, "OnDragDrop", new DragEventArgs(adat, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
         Assert.Equal(new[] { "app=" + app + "|Rajz", "app=" + masik + "|Zene" }, Appok());
         Assert.Equal(3, Lista.Controls.Count);
     }
@@ -316,8 +322,7 @@ public class SavTeszt : IDisposable
     public void Talcaikonra_kattintva_kinyilik_a_sav()
     {
         Indul("projektmappa=1", "projekt=" + projekt);
-        typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Mezo("talca"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
-        Pumpal();
+        Esemeny((NotifyIcon)Mezo("talca"), "OnMouseClick", BalGomb);
         Assert.True(Lista.Visible);
         Assert.Equal(65, sav.Width);
     }
