@@ -334,12 +334,14 @@ class Sav : Form
     void Ikonok()
     {
         lista.SuspendLayout();
-        // Control 0 is the logo and stays. Every other button is removed and disposed before the
-        // list is rebuilt from appok.
+        // Control 0 is the logo and stays. Every other button is removed and disposed, with its
+        // menu and its own image or font, before the list is rebuilt from appok.
         while (lista.Controls.Count > 1)
         {
-            Control ures = lista.Controls[1];
+            var ures = (KerekGomb)lista.Controls[1];
             lista.Controls.RemoveAt(1);
+            ures.ContextMenuStrip.Dispose();
+            if (ures.Kep != null) ures.Kep.Dispose(); else ures.Font.Dispose();
             ures.Dispose();
         }
         foreach (App a in appok)
@@ -388,7 +390,7 @@ class Sav : Form
             Bitmap b;
             // Icon.FromHandle does not take ownership of the handle. The image is copied into a
             // new 32×32 Bitmap first, and only then is the handle released with DestroyIcon.
-            using (Icon i = Icon.FromHandle(shfo.hIcon)) { b = new Bitmap(i.ToBitmap(), 32, 32); }
+            using (Icon i = Icon.FromHandle(shfo.hIcon)) using (Bitmap t = i.ToBitmap()) { b = new Bitmap(t, 32, 32); }
             DestroyIcon(shfo.hIcon);
             return b;
         }
@@ -404,7 +406,7 @@ class Sav : Form
             using (Icon i = Icon.ExtractAssociatedIcon(ut))
             {
                 var b = new Bitmap(32, 32);
-                using (Graphics g = Graphics.FromImage(b)) { g.InterpolationMode = InterpolationMode.HighQualityBicubic; g.DrawImage(i.ToBitmap(), 0, 0, 32, 32); }
+                using (Graphics g = Graphics.FromImage(b)) using (Bitmap t = i.ToBitmap()) { g.InterpolationMode = InterpolationMode.HighQualityBicubic; g.DrawImage(t, 0, 0, 32, 32); }
                 return b;
             }
         }
@@ -614,6 +616,7 @@ class Sav : Form
                     ful = new Rectangle((int)Math.Round((sc.Width - FUL_H) * fulPoz), 0, FUL_H, FUL_V);
                 }
                 Bounds = tel;
+                if (fulUt != null) fulUt.Dispose();
                 fulUt = FulForma(ful);
                 Region mit = new Region(rel);
                 mit.Union(fulUt);
