@@ -8,9 +8,8 @@ typedef struct { int left, top, right, bottom; } RECT;
 typedef struct { int cbSize; void *hWnd; unsigned uCallbackMessage, uEdge; RECT rc; intptr_t lParam; } APPBARDATA;
 
 static void *sav_ablak[64];
-static unsigned sav_uzenet[64];
 
-/* ABM_NEW=0 fölveszi az ablakot a visszahívó üzenetével, ABM_REMOVE=1 elfelejti,
+/* ABM_NEW=0 fölveszi az ablakot, ABM_REMOVE=1 elfelejti,
    ABM_QUERYPOS=2 és ABM_SETPOS=3 a kért téglalapot hagyja */
 uintptr_t SHAppBarMessage(unsigned msg, APPBARDATA *d)
 {
@@ -18,7 +17,7 @@ uintptr_t SHAppBarMessage(unsigned msg, APPBARDATA *d)
     for (i = 0; i < 64; i++) if (sav_ablak[i] == d->hWnd) hol = i;
     if (msg == 0) {
         if (hol >= 0) return 0;
-        for (i = 0; i < 64; i++) if (!sav_ablak[i]) { sav_ablak[i] = d->hWnd; sav_uzenet[i] = d->uCallbackMessage; return 1; }
+        for (i = 0; i < 64; i++) if (!sav_ablak[i]) { sav_ablak[i] = d->hWnd; return 1; }
         return 0;
     }
     if (msg == 1) { if (hol >= 0) sav_ablak[hol] = 0; return 1; }
