@@ -346,7 +346,7 @@ class Sav : Form
         }
         foreach (App a in appok)
         {
-            var g = new KerekGomb { Size = new Size(GOMB, GOMB), Margin = new Padding(7, 4, 7, 4), Hatter = KEK2, Folotte = Color.FromArgb(GOMB, 78, 136), Cursor = Cursors.Hand, Tag = a };
+            var g = new KerekGomb { Size = new Size(GOMB, GOMB), Margin = new Padding(7, 4, 7, 4), Hatter = KEK2, Folotte = Color.FromArgb(44, 78, 136), Cursor = Cursors.Hand, Tag = a };
             g.Kep = Ikon(a.Ut);
             if (g.Kep == null) { g.Text = a.Nev.Length > 0 ? a.Nev.Substring(0, 1).ToUpper() : "?"; g.Betu = ARANY; g.Font = new Font("Segoe UI", 14, FontStyle.Bold); }
             tipp.SetToolTip(g, a.Nev + (File.Exists(a.Ut) || Directory.Exists(a.Ut) ? "" : "\n⚠ nem található: " + a.Ut));
@@ -572,10 +572,9 @@ class Sav : Form
         lista.FlowDirection = fuggolegesSav ? (oszlop > 1 ? FlowDirection.LeftToRight : FlowDirection.TopDown)
                                             : (oszlop > 1 ? FlowDirection.TopDown : FlowDirection.LeftToRight);
         lista.WrapContents = oszlop > 1;
-        int c = SZEL;
-        // With c = 7 each button gets Padding(7, 4, 7, 4). Across the bar that is 7 + 44 + 7 = 58
+        // Each button gets Padding(7, 4, 7, 4). Across the bar that is 7 + 44 + 7 = 58
         // = CELLA, so oszlop buttons plus the SZEL strip fill exactly VASTAG.
-        foreach (Control gomb in lista.Controls) gomb.Margin = new Padding(c, c / 2 + 1, c, c / 2 + 1);
+        foreach (Control gomb in lista.Controls) gomb.Margin = new Padding(7, 4, 7, 4);
         szel.Cursor = fuggolegesSav ? Cursors.SizeWE : Cursors.SizeNS;
 
         if (elrejt)
