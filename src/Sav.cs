@@ -338,11 +338,11 @@ class Sav : Form
         // menu and its own image or font, before the list is rebuilt from appok.
         while (lista.Controls.Count > 1)
         {
-            var ures = (KerekGomb)lista.Controls[1];
+            var regi = (KerekGomb)lista.Controls[1];
             lista.Controls.RemoveAt(1);
-            ures.ContextMenuStrip.Dispose();
-            if (ures.Kep != null) ures.Kep.Dispose(); else ures.Font.Dispose();
-            ures.Dispose();
+            regi.ContextMenuStrip.Dispose();
+            if (regi.Kep != null) regi.Kep.Dispose(); else regi.Font.Dispose();
+            regi.Dispose();
         }
         foreach (App a in appok)
         {
@@ -465,16 +465,16 @@ class Sav : Form
         return m;
     }
 
-    const string RegFel = @"Software\Microsoft\Windows\CurrentVersion\Run";
+    const string RunKulcs = @"Software\Microsoft\Windows\CurrentVersion\Run";
     static bool WinIndul()
     {
-        try { using (var k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegFel)) return k != null && k.GetValue("LorlaRel") != null; } catch { return false; }
+        try { using (var k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunKulcs)) return k != null && k.GetValue("LorlaRel") != null; } catch { return false; }
     }
     static void WinIndul(bool be)
     {
         try
         {
-            using (var k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegFel, true))
+            using (var k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RunKulcs, true))
             { if (be) k.SetValue("LorlaRel", "\"" + Application.ExecutablePath + "\""); else k.DeleteValue("LorlaRel", false); }
         }
         catch { }
@@ -617,9 +617,9 @@ class Sav : Form
                 Bounds = tel;
                 if (fulUt != null) fulUt.Dispose();
                 fulUt = FulForma(ful);
-                Region mit = new Region(rel);
-                mit.Union(fulUt);
-                Region = mit;
+                Region lathato = new Region(rel);
+                lathato.Union(fulUt);
+                Region = lathato;
                 fulTeglalap = ful;
             }
             Invalidate();
@@ -805,7 +805,7 @@ class Sav : Form
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.Clear(KEK);
 
-            using (var nyamek = new SolidBrush(Color.FromArgb(200, NARANCS))) g.FillRectangle(nyamek, ClientRectangle);
+            using (var ecset = new SolidBrush(Color.FromArgb(200, NARANCS))) g.FillRectangle(ecset, ClientRectangle);
 
             if (fulUt != null)
             {
