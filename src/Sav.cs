@@ -186,7 +186,7 @@ class Sav : Form
                 else if (sor.StartsWith("projektmappa=")) projektMappaFelveve = sor.EndsWith("1");
                 else if (sor.StartsWith("projekt=")) projektBeall = sor.Substring(8).Trim();
                 else if (sor.StartsWith("oszlop=")) { int o; if (int.TryParse(sor.Substring(7), out o)) oszlop = Math.Max(1, Math.Min(4, o)); }
-                else if (sor.StartsWith("fulpoz=")) { double p; if (double.TryParse(sor.Substring(7), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out p)) fulPoz = Math.Max(0, Math.Min(1, p)); }
+                else if (sor.StartsWith("fulpoz=")) { double p; if (double.TryParse(sor.Substring(7), NumberStyles.Float, CultureInfo.InvariantCulture, out p)) fulPoz = Math.Max(0, Math.Min(1, p)); }
                 else if (sor.StartsWith("oldal=")) { int o; if (int.TryParse(sor.Substring(6), out o) && o >= 0 && o <= 3) oldal = (Oldal)o; }
                 else if (sor.StartsWith("app="))
                 {
@@ -445,7 +445,7 @@ class Sav : Form
         var hely = new ToolStripMenuItem("📌 Hely");
         foreach (Oldal o in Enum.GetValues(typeof(Oldal)))
         {
-            Oldal oo = o; hely.DropDownItems.Add(new[] { "Bal szél", "Fent", "Jobb szél", "Lent" }[(int)o], null, (s, e) => { oldal = oo; Ment(); Elhelyez(); });
+            hely.DropDownItems.Add(new[] { "Bal szél", "Fent", "Jobb szél", "Lent" }[(int)o], null, (s, e) => { oldal = o; Ment(); Elhelyez(); });
         }
         m.Items.Add(hely);
 
@@ -494,7 +494,7 @@ class Sav : Form
                                  BackColor = NARANCS, Opacity = 0.45, StartPosition = FormStartPosition.Manual };
             szellem.Show();
         }
-        if (szellem != null) { var sv = Cel(p); szellem.Bounds = sv.Item2; }
+        if (szellem != null) szellem.Bounds = Cel(p).Item2;
     }
 
     void HuzasVege(object s, MouseEventArgs e)
